@@ -249,7 +249,7 @@ namespace DocumentLogoReplacer
                                             // Anchor. Passing the old values keeps the new picture
                                             // at the old position and size and anchored to the
                                             // same range.
-                                            hshps.GetType().InvokeMember("AddPicture",
+                                            cshp = hshps.GetType().InvokeMember("AddPicture",
                                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, hshps,
                                                 new object[] { ToFilepath, no, yes, Lft, tp, Width1, Height1, anchr });
 
@@ -258,11 +258,9 @@ namespace DocumentLogoReplacer
                                             // was taken before they happened.
                                             hshps = headerShape.GetType().InvokeMember("Shapes",
                                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, null);
-                                            cshp = headerShape.GetType().InvokeMember("Shapes",
-                                            BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, new object[] { s });
                                             // AddPicture takes no wrapping arguments. The saved
                                             // wrap settings are written back one by one onto the
-                                            // shape fetched by index.
+                                            // new picture that AddPicture returned.
                                             wrap = cshp.GetType().InvokeMember("WrapFormat", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, cshp, null);
                                             wrap.GetType().InvokeMember("AllowOverlap",
                                             BindingFlags.SetProperty, null, wrap, new object[] { alwoverlap });
@@ -400,14 +398,12 @@ namespace DocumentLogoReplacer
                                             // Uses the same argument order as the header branch,
                                             // so the new picture keeps the old shape's place and
                                             // size.
-                                            hshps.GetType().InvokeMember("AddPicture",
+                                            cshp = hshps.GetType().InvokeMember("AddPicture",
                                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, hshps,
                                                 new object[] { ToFilepath, no, yes, Lft, tp, Width1, Height1, anchr });
 
                                             hshps = headerShape.GetType().InvokeMember("Shapes",
                                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, null);
-                                            cshp = headerShape.GetType().InvokeMember("Shapes",
-                                            BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, new object[] { s - 1 });
                                             wrap = cshp.GetType().InvokeMember("WrapFormat", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, cshp, null);
                                             wrap.GetType().InvokeMember("AllowOverlap",
                                             BindingFlags.SetProperty, null, wrap, new object[] { alwoverlap });
@@ -638,16 +634,14 @@ namespace DocumentLogoReplacer
                                
                                 // Re-creates the picture with the saved left, top, width, height
                                 // and anchor.
-                                Shps.GetType().InvokeMember("AddPicture",
+                                cshp = Shps.GetType().InvokeMember("AddPicture",
                                     BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, Shps,
                                     new object[] { ToFilepath, no, yes, Lft, tp, Width1, Height1, anchr });
 
-                                // Shapes is fetched again after the delete and the add, before the
-                                // wrap settings are reapplied by index.
+                                // Shapes is fetched again after the delete and the add, and the
+                                // wrap settings are reapplied to the new picture.
                                 Shps = doc.GetType().InvokeMember("Shapes",
                                         BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, doc, null);
-                                cshp = doc.GetType().InvokeMember("Shapes",
-                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, doc, new object[] { s });
                                 wrap = cshp.GetType().InvokeMember("WrapFormat", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, cshp, null);
                                 wrap.GetType().InvokeMember("AllowOverlap",
                                 BindingFlags.SetProperty, null, wrap, new object[] { alwoverlap });

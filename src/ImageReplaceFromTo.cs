@@ -215,14 +215,11 @@ namespace DocumentLogoReplacer
                                             // false, SaveWithDocument = true, then the saved left,
                                             // top, width, height and anchor. These keep the new
                                             // picture where the old one was.
-                                            HeaderShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderShapes, new object[] { ToFilepath, FileName, LinkToFile, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
+                                            currentShape = HeaderShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderShapes, new object[] { ToFilepath, FileName, LinkToFile, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
 
                                             HeaderShapes = Header.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Header, null);
-                                            // The added picture is looked up again by index n, and
-                                            // the saved wrap settings are written to whatever
-                                            // shape sits at that index. If that is not the new
-                                            // picture, they land on another shape.
-                                            currentShape = Header.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Header, new object[] { n });
+                                            // The saved wrap settings are written to the new
+                                            // picture that AddPicture returned.
                                             WrapFormat = currentShape.GetType().InvokeMember("WrapFormat", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentShape, null);
                                             // Each setting is written on its own. A value Word
                                             // rejects throws, and the rest of the document is then
@@ -319,12 +316,11 @@ namespace DocumentLogoReplacer
                                             object FileName = false;
                                             object LinkToFile = true;
                                             // The shape is re-added with the saved geometry and
-                                            // anchor. The wrap settings are written back below by
-                                            // index n.
-                                            HeaderShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderShapes, new object[] { ToFilepath, FileName, LinkToFile, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
+                                            // anchor. The wrap settings are written back below to
+                                            // the new picture that AddPicture returns.
+                                            currentShape = HeaderShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderShapes, new object[] { ToFilepath, FileName, LinkToFile, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
 
                                             HeaderShapes = Header.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Header, null);
-                                            currentShape = Header.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Header, new object[] { n });
                                             WrapFormat = currentShape.GetType().InvokeMember("WrapFormat", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentShape, null);
                                             WrapFormat.GetType().InvokeMember("AllowOverlap", BindingFlags.SetProperty, null, WrapFormat, new object[] { WrapFormatAllowOverlap });
                                             WrapFormat.GetType().InvokeMember("DistanceBottom", BindingFlags.SetProperty, null, WrapFormat, new object[] { WrapFormatDistanceBottom });
@@ -423,13 +419,12 @@ namespace DocumentLogoReplacer
                                 // Same positional arguments as in the header branch: the picture
                                 // is embedded, not linked, and the saved geometry and anchor are
                                 // reused.
-                                Shapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Shapes, new object[] { ToFilepath, FileName, LinkToFile, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
+                                currentShape = Shapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Shapes, new object[] { ToFilepath, FileName, LinkToFile, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
 
                                 Shapes = doc.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, doc, null);
-                                // The collection and the shape at index n are fetched again after
-                                // the insert, and the saved wrap settings are written to that
-                                // shape.
-                                currentShape = doc.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, doc, new object[] { n });
+                                // The collection is fetched again after the insert, and the saved
+                                // wrap settings are written to the new picture that AddPicture
+                                // returned.
                                 WrapFormat = currentShape.GetType().InvokeMember("WrapFormat", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentShape, null);
                                 WrapFormat.GetType().InvokeMember("AllowOverlap", BindingFlags.SetProperty, null, WrapFormat, new object[] { WrapFormatAllowOverlap });
                                 WrapFormat.GetType().InvokeMember("DistanceBottom", BindingFlags.SetProperty, null, WrapFormat, new object[] { WrapFormatDistanceBottom });

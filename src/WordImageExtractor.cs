@@ -591,10 +591,9 @@ null, fromwimage.ShapeObject, null);
                 {
                     if (data.GetDataPresent(System.Windows.DataFormats.Bitmap))
                     {
-                        System.Drawing.Image drawing = (System.Drawing.Image)data.GetData(System.Windows.DataFormats.Bitmap, true);
-                        // new Bitmap draws the clipboard image into a separate GDI+ bitmap before
-                        // it is saved.
-                        System.Drawing.Bitmap drawingbitmap = new System.Drawing.Bitmap(drawing);
+                        // WPF's clipboard hands back a BitmapSource, converted as in SaveInlineShape.
+                        InteropBitmap drawing = (InteropBitmap)data.GetData(System.Windows.DataFormats.Bitmap, true);
+                        System.Drawing.Bitmap drawingbitmap = GetBitmap(drawing);
                        
                         string outputFilepath = Path.Combine(Module.CurrentImagesDirectory, Guid.NewGuid().ToString() + ".bmp");
                         ExtractedFilepaths.Add(outputFilepath);
@@ -799,8 +798,20 @@ null, fromwimage.ShapeObject, null);
                                 }
                             }
                         }
-                       
-                       
+
+                        using (MemoryStream pngStream1 = new MemoryStream(bytes))
+                        {
+                            using (System.Drawing.Image drawingPNGStream = System.Drawing.Image.FromStream(pngStream1))
+                            {
+                                string outputFilepath = Path.Combine(Module.CurrentImagesDirectory, Guid.NewGuid().ToString() + ".bmp");
+                                ExtractedFilepaths.Add(outputFilepath);
+
+                                drawingPNGStream.Save(outputFilepath, System.Drawing.Imaging.ImageFormat.Bmp);
+                                FromToWordImage ftwimage = owim as FromToWordImage;
+                                ftwimage.ImageFilepath = outputFilepath;
+                                ExtractedFromToWordImages.Add(ftwimage);
+                            }
+                        }
                     }
                    }
             }

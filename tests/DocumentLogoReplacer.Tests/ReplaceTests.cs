@@ -43,6 +43,24 @@ namespace DocumentLogoReplacer.Tests
         }
 
         [Fact]
+        public void NewFloatingPictureTakesTheWrapOfTheReplacedOne()
+        {
+            string document = Docx.Create("I:red | S:red T:green | I:red");
+            ImageReplace replace = Replace(ImageReplace.ReplaceTypeEnum.Header, ImageReplace.ImageTypeEnum.Shape, 1, true);
+            Assert.True(replace.PerformReplace(document, document), replace.err);
+            Assert.Equal("I:red | S:black T:green | I:red", Docx.Read(document));
+        }
+
+        [Fact]
+        public void FooterFloatingPictureOneIsReplaced()
+        {
+            string document = Docx.Create("I:red | I:red | N:green N:blue");
+            ImageReplace replace = Replace(ImageReplace.ReplaceTypeEnum.Footer, ImageReplace.ImageTypeEnum.Shape, 1, true);
+            Assert.True(replace.PerformReplace(document, document), replace.err);
+            Assert.Equal("I:red | I:red | N:black N:blue", Docx.Read(document));
+        }
+
+        [Fact]
         public void BodyPicturesOfBothKindsAreCountedInOneOrder()
         {
             string document = Docx.Create("I:red N:green I:blue | I:red | I:red");
@@ -54,7 +72,7 @@ namespace DocumentLogoReplacer.Tests
         [Fact]
         public void ReplaceOneReplacesThePictureOfItsKindInEachRegion()
         {
-            string document = Docx.Create("I:red N:green I:blue | N:red I:green | I:blue I:red");
+            string document = Docx.Create("I:red S:green T:blue | N:red I:green | I:blue I:red");
             ImageReplaceFromTo replace = new ImageReplaceFromTo();
             replace.ToFilepath = black;
             foreach (FromToWordImage.FromToWordImageTypeEnum kind in new[] { FromToWordImage.FromToWordImageTypeEnum.HeaderInlineShape,
@@ -66,7 +84,7 @@ namespace DocumentLogoReplacer.Tests
                 image.ShapeNr = kind == FromToWordImage.FromToWordImageTypeEnum.FooterInlineShape ? 2 : 1;
                 Assert.True(replace.PerformReplace(image), replace.err);
             }
-            Assert.Equal("I:red N:black I:blue | N:red I:black | I:blue I:black", Docx.Read(document));
+            Assert.Equal("I:red S:black T:blue | N:red I:black | I:blue I:black", Docx.Read(document));
         }
 
         [Fact]
