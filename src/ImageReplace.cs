@@ -188,7 +188,8 @@ namespace DocumentLogoReplacer
 
                                     object hshps = headerShape.GetType().InvokeMember("Shapes",
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, null);
-                                    object hscount = hshps.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, hshps, null);
+                                    object rngshps = rng.GetType().InvokeMember("ShapeRange", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, null);
+                                    object hscount = rngshps.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rngshps, null);
                                     int hshapesCount = (int)hscount;
                                     object headrShape = null;
                                     int shapeOrder = -1;
@@ -207,8 +208,8 @@ namespace DocumentLogoReplacer
                                     {
                                         if (s == shapeOrder)
                                         {
-                                            object cshp = headerShape.GetType().InvokeMember("Shapes",
-                                           BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, new object[] { s });
+                                            object cshp = rng.GetType().InvokeMember("ShapeRange",
+                                           BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, new object[] { s });
                                             // Wrapping, position, size and anchor are read before
                                             // Delete, because the shape object can no longer be
                                             // used once it is deleted.
@@ -293,8 +294,9 @@ namespace DocumentLogoReplacer
                             {
                                 object headerShape = HeaderShapes.GetType().InvokeMember("Footers",
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, HeaderShapes, new object[] { j });
-                                // The footer's Range gives the inline pictures. The footer object
-                                // itself gives the floating shapes.
+                                // The footer's Range gives the inline and the floating pictures.
+                                // The footer object's Shapes, which holds those of all headers
+                                // and footers, only takes the new picture.
                                 object rng = headerShape.GetType().InvokeMember("Range", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, null);
                                 if (ImageType == ImageTypeEnum.Both || ImageType == ImageTypeEnum.InlineShape)
                                 {
@@ -345,7 +347,8 @@ namespace DocumentLogoReplacer
 
                                     object hshps = headerShape.GetType().InvokeMember("Shapes",
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, null);
-                                    object hscount = hshps.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, hshps, null);
+                                    object rngshps = rng.GetType().InvokeMember("ShapeRange", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, null);
+                                    object hscount = rngshps.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rngshps, null);
                                     int hshapesCount = (int)hscount;
                                     object headrShape = null;
                                     int shapeOrder = -1;
@@ -361,8 +364,8 @@ namespace DocumentLogoReplacer
                                     {
                                         if (s == shapeOrder)
                                         {
-                                            object cshp = headerShape.GetType().InvokeMember("Shapes",
-                                           BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, new object[] { s });
+                                            object cshp = rng.GetType().InvokeMember("ShapeRange",
+                                           BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, new object[] { s });
                                             // The wrap and geometry values are read before Delete,
                                             // as in the header branch.
                                             object wrap = cshp.GetType().InvokeMember("WrapFormat", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, cshp, null);

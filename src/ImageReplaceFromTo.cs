@@ -174,12 +174,14 @@ namespace DocumentLogoReplacer
                                         }
                                     }
                                 }
-                                // Floating shapes are read from the header itself, not from its
-                                // range.
+                                // Floating shapes are counted and picked from the header's range:
+                                // the header's own Shapes holds those of all headers and footers
+                                // and serves only to add the new picture.
                                 if (ImageType == ImageReplace.ImageTypeEnum.Shape || ImageType == ImageReplace.ImageTypeEnum.Both)
                                 {
                                     object HeaderShapes = Header.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Header, null);
-                                    object ShapesCount = HeaderShapes.GetType().InvokeMember("Count", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderShapes, null);
+                                    object HeaderRangeShapes = HeaderRange.GetType().InvokeMember("ShapeRange", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRange, null);
+                                    object ShapesCount = HeaderRangeShapes.GetType().InvokeMember("Count", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRangeShapes, null);
                                     int m = Int32.Parse(ShapesCount.ToString());
                                     object Shape = null;
                                     int ToPaste = -1;
@@ -192,7 +194,7 @@ namespace DocumentLogoReplacer
                                             // before the Delete, because a deleted shape can no
                                             // longer be read. AddPicture takes no wrap settings,
                                             // so they are set again afterwards.
-                                            object currentShape = Header.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Header, new object[] { n });
+                                            object currentShape = HeaderRange.GetType().InvokeMember("ShapeRange", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRange, new object[] { n });
                                             object WrapFormat = currentShape.GetType().InvokeMember("WrapFormat", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentShape, null);
                                             object WrapFormatAllowOverlap = WrapFormat.GetType().InvokeMember("AllowOverlap", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, WrapFormat, null);
                                             object WrapFormatDistanceBottom = WrapFormat.GetType().InvokeMember("DistanceBottom", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, WrapFormat, null);
@@ -285,7 +287,8 @@ namespace DocumentLogoReplacer
                                 if (ImageType == ImageReplace.ImageTypeEnum.Shape || ImageType == ImageReplace.ImageTypeEnum.Both)
                                 {
                                     object HeaderShapes = Header.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Header, null);
-                                    object ShapesCount = HeaderShapes.GetType().InvokeMember("Count", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderShapes, null);
+                                    object HeaderRangeShapes = HeaderRange.GetType().InvokeMember("ShapeRange", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRange, null);
+                                    object ShapesCount = HeaderRangeShapes.GetType().InvokeMember("Count", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRangeShapes, null);
                                     int m = Int32.Parse(ShapesCount.ToString());
                                     object Shape = null;
                                     int ToPaste = -1;
@@ -296,7 +299,7 @@ namespace DocumentLogoReplacer
                                         {
                                             // The geometry and wrap settings are saved before
                                             // Delete for the same reason as in headers.
-                                            object currentShape = Header.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Header, new object[] { n });
+                                            object currentShape = HeaderRange.GetType().InvokeMember("ShapeRange", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRange, new object[] { n });
                                             object WrapFormat = currentShape.GetType().InvokeMember("WrapFormat", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentShape, null);
                                             object WrapFormatAllowOverlap = WrapFormat.GetType().InvokeMember("AllowOverlap", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, WrapFormat, null);
                                             object WrapFormatDistanceBottom = WrapFormat.GetType().InvokeMember("DistanceBottom", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, WrapFormat, null);

@@ -143,8 +143,8 @@ namespace DocumentLogoReplacer
                    System.Reflection.BindingFlags.GetProperty,
                    null, oHeader, null);
 
-                    // Inline pictures are read from the header's Range, while floating ones are
-                    // read below from the header's own Shapes collection. The two are recorded
+                    // Inline pictures are read from the header's Range, and floating ones below
+                    // from its ShapeRange, which holds only this header's. The two are recorded
                     // with different kinds, so the same index number can refer to two different
                     // pictures.
                     oHeaderShapes = oHeaderRange.GetType().InvokeMember("InlineShapes",
@@ -205,10 +205,10 @@ namespace DocumentLogoReplacer
                     }
 
 
-                    oHeaderShapes = oHeader.GetType().InvokeMember("Shapes",
+                    oHeaderShapes = oHeaderRange.GetType().InvokeMember("ShapeRange",
                    System.Reflection.BindingFlags.InvokeMethod |
                    System.Reflection.BindingFlags.GetProperty,
-                   null, oHeader, null);
+                   null, oHeaderRange, null);
 
                     oShapeCount = oHeaderShapes.GetType().InvokeMember("Count",
                       System.Reflection.BindingFlags.InvokeMethod |
@@ -220,10 +220,10 @@ namespace DocumentLogoReplacer
                     for (int i = 1; i <= shapecount; i++)
                     {
                         object oShape =
-                         oHeader.GetType().InvokeMember("Shapes",
+                         oHeaderRange.GetType().InvokeMember("ShapeRange",
                          System.Reflection.BindingFlags.InvokeMethod |
                          System.Reflection.BindingFlags.GetProperty,
-                         null, oHeader, new object[] { i });
+                         null, oHeaderRange, new object[] { i });
 
                         // For floating shapes Select is passed true, which asks Word to replace
                         // the current selection rather than extend it.
@@ -328,10 +328,10 @@ namespace DocumentLogoReplacer
 
                     }
 
-                    oHeaderShapes = oHeader.GetType().InvokeMember("Shapes",
+                    oHeaderShapes = oHeaderRange.GetType().InvokeMember("ShapeRange",
                    System.Reflection.BindingFlags.InvokeMethod |
                    System.Reflection.BindingFlags.GetProperty,
-                   null, oHeader, null);
+                   null, oHeaderRange, null);
 
                     oShapeCount = oHeaderShapes.GetType().InvokeMember("Count",
                       System.Reflection.BindingFlags.InvokeMethod |
@@ -343,10 +343,10 @@ namespace DocumentLogoReplacer
                     for (int i = 1; i <= shapecount; i++)
                     {
                         object oShape =
-                         oHeader.GetType().InvokeMember("Shapes",
+                         oHeaderRange.GetType().InvokeMember("ShapeRange",
                          System.Reflection.BindingFlags.InvokeMethod |
                          System.Reflection.BindingFlags.GetProperty,
-                         null, oHeader, new object[] { i });
+                         null, oHeaderRange, new object[] { i });
 
                         oShape.GetType().InvokeMember("Select",
                          System.Reflection.BindingFlags.InvokeMethod |

@@ -47,12 +47,12 @@ namespace Word
 
         public Shapes Shapes()
         {
-            return new Shapes(Body);
+            return new Shapes(Body.Floating(Body.Root));
         }
 
         public Shape Shapes(int index)
         {
-            return new Shape(Body, Body.Floating()[index - 1]);
+            return Shapes().Item(index);
         }
 
         /// <summary>
@@ -89,6 +89,15 @@ namespace Word
                 }
             }
             return new HeaderFooter(new Story(this, null, new W.Header()));
+        }
+
+        /// <summary>
+        /// The stories of all headers and footers, which share one collection of floating pictures.
+        /// </summary>
+        internal IEnumerable<Story> HeadersFooters()
+        {
+            return package.MainDocumentPart.HeaderParts.Cast<OpenXmlPart>().Concat(package.MainDocumentPart.FooterParts)
+                .Select(p => new Story(this, p, p.RootElement));
         }
 
         internal uint NextPictureId()
@@ -171,14 +180,18 @@ namespace Word
             get { return new Range(story, story.Root); }
         }
 
+        /// <summary>
+        /// As in Word, the floating pictures of all headers and footers of the document, not only
+        /// of this one.
+        /// </summary>
         public Shapes Shapes()
         {
-            return new Shapes(story);
+            return new Shapes(story.Document.HeadersFooters().SelectMany(s => s.Floating(s.Root)));
         }
 
         public Shape Shapes(int index)
         {
-            return new Shape(story, story.Floating()[index - 1]);
+            return Shapes().Item(index);
         }
     }
 
@@ -205,6 +218,19 @@ namespace Word
         {
             return new InlineShape(Story, Story.Inline(Element)[index - 1]);
         }
+
+        /// <summary>
+        /// The floating pictures anchored in this range.
+        /// </summary>
+        public Shapes ShapeRange()
+        {
+            return new Shapes(Story.Floating(Element));
+        }
+
+        public Shape ShapeRange(int index)
+        {
+            return ShapeRange().Item(index);
+        }
     }
 
     /// <summary>
@@ -228,12 +254,9 @@ namespace Word
             return scope.Descendants<W.Drawing>().Where(d => d.Inline != null).ToList();
         }
 
-        /// <summary>
-        /// The floating pictures in z-order, from back to front.
-        /// </summary>
-        internal List<W.Drawing> Floating()
+        internal IEnumerable<Shape> Floating(OpenXmlElement scope)
         {
-            return Root.Descendants<W.Drawing>().Where(d => d.Anchor != null).OrderBy(d => d.Anchor.RelativeHeight.Value).ToList();
+            return scope.Descendants<W.Drawing>().Where(d => d.Anchor != null).Select(d => new Shape(this, d));
         }
 
         /// <summary>

@@ -2,6 +2,7 @@
 // and written as DrawingML in a .docx package. It is no Word: it knows only the members that the
 // program calls.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using DocumentFormat.OpenXml;
 using W = DocumentFormat.OpenXml.Wordprocessing;
@@ -48,29 +49,35 @@ namespace Word
     }
 
     /// <summary>
-    /// The floating pictures of a story, in z-order from back to front.
+    /// Floating pictures, of one or more stories or of a range, in z-order from back to front.
     /// </summary>
     public class Shapes
     {
-        private readonly Story story;
+        private readonly List<Shape> shapes;
 
-        internal Shapes(Story story)
+        internal Shapes(IEnumerable<Shape> shapes)
         {
-            this.story = story;
+            this.shapes = shapes.OrderBy(s => s.Drawing.Anchor.RelativeHeight.Value).ToList();
         }
 
         public int Count
         {
-            get { return story.Floating().Count; }
+            get { return shapes.Count; }
+        }
+
+        internal Shape Item(int index)
+        {
+            return shapes[index - 1];
         }
 
         /// <summary>
-        /// Embeds the picture file as a new floating picture in front of the others, anchored in
-        /// the anchor's paragraph at the given place and size in points, with a plain wrap.
+        /// Embeds the picture file as a new floating picture in front of the others, in the
+        /// anchor's story and paragraph at the given place and size in points, with a plain wrap.
         /// </summary>
         public Shape AddPicture(object fileName, object linkToFile, object saveWithDocument, object left, object top, object width, object height, object anchor)
         {
-            uint front = story.Floating().Select(d => d.Anchor.RelativeHeight.Value).DefaultIfEmpty(0u).Max() + 1;
+            Story story = ((Range)anchor).Story;
+            uint front = shapes.Select(s => s.Drawing.Anchor.RelativeHeight.Value).DefaultIfEmpty(0u).Max() + 1;
             long cx = Emu(width), cy = Emu(height);
             W.Drawing drawing = Story.Drawing("<wp:anchor distT=\"0\" distB=\"0\" distL=\"0\" distR=\"0\" simplePos=\"0\" relativeHeight=\"" + front
                 + "\" behindDoc=\"0\" locked=\"0\" layoutInCell=\"1\" allowOverlap=\"1\"><wp:simplePos x=\"0\" y=\"0\"/>"

@@ -72,11 +72,11 @@ namespace DocumentLogoReplacer.Tests
         [Fact]
         public void ReplaceOneReplacesThePictureOfItsKindInEachRegion()
         {
-            string document = Docx.Create("I:red S:green T:blue | N:red I:green | I:blue I:red");
+            string document = Docx.Create("I:red S:green T:blue | S:red T:blue I:green | S:green T:red I:blue I:red");
             ImageReplaceFromTo replace = new ImageReplaceFromTo();
             replace.ToFilepath = black;
-            foreach (FromToWordImage.FromToWordImageTypeEnum kind in new[] { FromToWordImage.FromToWordImageTypeEnum.HeaderInlineShape,
-                FromToWordImage.FromToWordImageTypeEnum.FooterInlineShape, FromToWordImage.FromToWordImageTypeEnum.DocumentShape })
+            foreach (FromToWordImage.FromToWordImageTypeEnum kind in new[] { FromToWordImage.FromToWordImageTypeEnum.HeaderInlineShape, FromToWordImage.FromToWordImageTypeEnum.HeaderShape,
+                FromToWordImage.FromToWordImageTypeEnum.FooterInlineShape, FromToWordImage.FromToWordImageTypeEnum.FooterShape, FromToWordImage.FromToWordImageTypeEnum.DocumentShape })
             {
                 FromToWordImage image = new FromToWordImage();
                 image.WordFilepath = document;
@@ -84,7 +84,7 @@ namespace DocumentLogoReplacer.Tests
                 image.ShapeNr = kind == FromToWordImage.FromToWordImageTypeEnum.FooterInlineShape ? 2 : 1;
                 Assert.True(replace.PerformReplace(image), replace.err);
             }
-            Assert.Equal("I:red S:black T:blue | N:red I:black | I:blue I:black", Docx.Read(document));
+            Assert.Equal("I:red S:black T:blue | S:black T:blue I:black | S:black T:red I:blue I:black", Docx.Read(document));
         }
 
         [Fact]
