@@ -497,12 +497,12 @@ namespace DocumentLogoReplacer
             }
         }
         /// <summary>
-        /// Copies the WPF pixels straight into a 32-bit premultiplied ARGB GDI+ bitmap with no
-        /// format conversion, so the layout only matches when the source also uses 4 bytes per
-        /// pixel.
+        /// Converts the WPF pixels to premultiplied 32-bit BGRA, the layout of a 32-bit
+        /// premultiplied ARGB GDI+ bitmap, and copies them into one.
         /// </summary>
         private System.Drawing.Bitmap GetBitmap(BitmapSource source)
         {
+            source = new FormatConvertedBitmap(source, System.Windows.Media.PixelFormats.Pbgra32, null, 0);
             System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(
               source.PixelWidth,
               source.PixelHeight,
@@ -538,7 +538,8 @@ namespace DocumentLogoReplacer
                         // With autoConvert set to true, Clipboard data in another format can be
                         // converted to Bitmap. The result is cast to InteropBitmap.
                         InteropBitmap image = (InteropBitmap)data.GetData(System.Windows.DataFormats.Bitmap, true);
-                         System.Drawing.Bitmap drawing = GetBitmap(image);
+                         using (System.Drawing.Bitmap drawing = GetBitmap(image))
+                         {
                             // A new GUID is used for each file name, so files never overwrite each
                             // other in the images folder. The extension is always .bmp.
                             string outputFilepath = Path.Combine(Module.CurrentImagesDirectory, Guid.NewGuid().ToString() + ".bmp");
@@ -552,6 +553,7 @@ namespace DocumentLogoReplacer
                             // The same FromToWordImage object built by the caller is completed and
                             // stored here, not a copy.
                             ExtractedFromToWordImages.Add(ftwimage);
+                         }
                     }
                 }
             }
@@ -593,14 +595,15 @@ null, fromwimage.ShapeObject, null);
                     {
                         // WPF's clipboard hands back a BitmapSource, converted as in SaveInlineShape.
                         InteropBitmap drawing = (InteropBitmap)data.GetData(System.Windows.DataFormats.Bitmap, true);
-                        System.Drawing.Bitmap drawingbitmap = GetBitmap(drawing);
-                       
-                        string outputFilepath = Path.Combine(Module.CurrentImagesDirectory, Guid.NewGuid().ToString() + ".bmp");
-                        ExtractedFilepaths.Add(outputFilepath);
-                        drawingbitmap.Save(outputFilepath);
-                        FromToWordImage ftwimage = owim as FromToWordImage;
-                        ftwimage.ImageFilepath = outputFilepath;
-                        ExtractedFromToWordImages.Add(ftwimage);
+                        using (System.Drawing.Bitmap drawingbitmap = GetBitmap(drawing))
+                        {
+                            string outputFilepath = Path.Combine(Module.CurrentImagesDirectory, Guid.NewGuid().ToString() + ".bmp");
+                            ExtractedFilepaths.Add(outputFilepath);
+                            drawingbitmap.Save(outputFilepath);
+                            FromToWordImage ftwimage = owim as FromToWordImage;
+                            ftwimage.ImageFilepath = outputFilepath;
+                            ExtractedFromToWordImages.Add(ftwimage);
+                        }
                     }
                     else if (data.GetDataPresent("PNG"))
                     {
@@ -787,14 +790,12 @@ null, fromwimage.ShapeObject, null);
                                     byte[] readerByte = new byte[Math.Min(length, 1024)];
                                     length -= 1024;
                                     int ReadNum = pngStream.Read(readerByte, 0, readerByte.Length);
-                                    // Unlike the branches above, this loop stops only when Read
-                                    // returns no bytes.
-                                    if (ReadNum <= 0)
+                                    if (ReadNum > 0) ms.Write(readerByte, 0, ReadNum);
+                                    if (ReadNum <= 0 || length <= 0)
                                     {
                                         bytes = ms.ToArray();
                                         break;
                                     }
-                                    ms.Write(readerByte, 0, ReadNum);
                                 }
                             }
                         }
