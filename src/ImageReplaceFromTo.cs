@@ -159,15 +159,14 @@ namespace DocumentLogoReplacer
                                             currentInlineShapeSelection.GetType().InvokeMember("MoveEnd", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentInlineShapeSelection, null);
 
                                             object currentInlineShapeRange = currentInlineShape.GetType().InvokeMember("Range", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentInlineShape, null);
-                                            object LinkToFile = null;
-                                            object SaveWithDocument = false;
-                                            object RangeForNewPicture = true;                                             
+                                            object LinkToFile = false;
+                                            object SaveWithDocument = true;
                                             // Arguments go by position: the file, then LinkToFile
                                             // = false, then SaveWithDocument = true, then the
                                             // range of the old picture. The new picture is
                                             // therefore embedded at the old picture's place in the
                                             // text.
-                                            InlineShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, InlineShapes, new object[] { ToFilepath, SaveWithDocument, RangeForNewPicture, currentInlineShapeRange });
+                                            InlineShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, InlineShapes, new object[] { ToFilepath, LinkToFile, SaveWithDocument, currentInlineShapeRange });
 
                                             /* pracujemo samo z prilepljenimi slikami, brisemo obstojece na originalnem dokumentu */
                                             currentInlineShape.GetType().InvokeMember("Delete", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentInlineShape, null);
@@ -211,13 +210,13 @@ namespace DocumentLogoReplacer
                                             currentShape.GetType().InvokeMember("Delete", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentShape, null);
 
                                             /* paste */
-                                            object FileName = false;
-                                            object LinkToFile = true;
+                                            object LinkToFile = false;
+                                            object SaveWithDocument = true;
                                             // Arguments go by position: the file, LinkToFile =
                                             // false, SaveWithDocument = true, then the saved left,
                                             // top, width, height and anchor. These keep the new
                                             // picture where the old one was.
-                                            currentShape = HeaderShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderShapes, new object[] { ToFilepath, FileName, LinkToFile, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
+                                            currentShape = HeaderShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderShapes, new object[] { ToFilepath, LinkToFile, SaveWithDocument, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
 
                                             HeaderShapes = Header.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Header, null);
                                             // The saved wrap settings are written to the new
@@ -271,13 +270,12 @@ namespace DocumentLogoReplacer
                                             currentInlineShapeSelection.GetType().InvokeMember("MoveEnd", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentInlineShapeSelection, null);
 
                                             object currentInlineShapeRange = currentInlineShape.GetType().InvokeMember("Range", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentInlineShape, null);
-                                            object LinkToFile = null;
-                                            object SaveWithDocument = false;
-                                            object RangeForNewPicture = true;
+                                            object LinkToFile = false;
+                                            object SaveWithDocument = true;
                                             // Same argument order as in the header branch: the
                                             // picture is embedded, not linked, at the old
                                             // picture's range.
-                                            InlineShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, InlineShapes, new object[] { ToFilepath, SaveWithDocument, RangeForNewPicture, currentInlineShapeRange });
+                                            InlineShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, InlineShapes, new object[] { ToFilepath, LinkToFile, SaveWithDocument, currentInlineShapeRange });
                                             
                                             /* pracujemo samo z prilepljenimi slikami, brisemo obstojece na originalnem dokumentu */
                                             currentInlineShape.GetType().InvokeMember("Delete", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentInlineShape, null);
@@ -316,12 +314,12 @@ namespace DocumentLogoReplacer
                                             currentShape.GetType().InvokeMember("Delete", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentShape, null);
 
                                             /* paste */
-                                            object FileName = false;
-                                            object LinkToFile = true;
+                                            object LinkToFile = false;
+                                            object SaveWithDocument = true;
                                             // The shape is re-added with the saved geometry and
                                             // anchor. The wrap settings are written back below to
                                             // the new picture that AddPicture returns.
-                                            currentShape = HeaderShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderShapes, new object[] { ToFilepath, FileName, LinkToFile, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
+                                            currentShape = HeaderShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderShapes, new object[] { ToFilepath, LinkToFile, SaveWithDocument, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
 
                                             HeaderShapes = Header.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Header, null);
                                             WrapFormat = currentShape.GetType().InvokeMember("WrapFormat", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentShape, null);
@@ -365,13 +363,12 @@ namespace DocumentLogoReplacer
                                 currentInlineShapeSelection.GetType().InvokeMember("MoveEnd", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentInlineShapeSelection, null);
 
                                 object currentInlineShapeRange = currentInlineShape.GetType().InvokeMember("Range", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentInlineShape, null);
-                                object LinkToFile = null;
-                                object SaveWithDocument = false;
-                                object RangeForNewPicture = true;                                 
+                                object LinkToFile = false;
+                                object SaveWithDocument = true;
                                 // The replacement is embedded at the old picture's range, and the
                                 // old picture is deleted afterwards through the reference kept for
                                 // it.
-                                InlineShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, InlineShapes, new object[] { ToFilepath, SaveWithDocument, RangeForNewPicture, currentInlineShapeRange });
+                                InlineShapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, InlineShapes, new object[] { ToFilepath, LinkToFile, SaveWithDocument, currentInlineShapeRange });
 
                                 /* pracujemo samo z prilepljenimi slikami, brisemo obstojece na originalnem dokumentu */
                                 currentInlineShape.GetType().InvokeMember("Delete", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentInlineShape, null);
@@ -417,12 +414,12 @@ namespace DocumentLogoReplacer
                                 currentShapeSelection.GetType().InvokeMember("Delete", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, currentShapeSelection, null);
 
                                 /* paste */
-                                object FileName = false;
-                                object LinkToFile = true;
+                                object LinkToFile = false;
+                                object SaveWithDocument = true;
                                 // Same positional arguments as in the header branch: the picture
                                 // is embedded, not linked, and the saved geometry and anchor are
                                 // reused.
-                                currentShape = Shapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Shapes, new object[] { ToFilepath, FileName, LinkToFile, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
+                                currentShape = Shapes.GetType().InvokeMember("AddPicture", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Shapes, new object[] { ToFilepath, LinkToFile, SaveWithDocument, ShapeLeft, ShapeTop, ShapeWidth, ShapeHeight, ShapeAnchor });
 
                                 Shapes = doc.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, doc, null);
                                 // The collection is fetched again after the insert, and the saved
