@@ -130,7 +130,6 @@ namespace DocumentLogoReplacer
                                     object InlineShapes = rng.GetType().InvokeMember("InlineShapes", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, null);
                                     object iscount = InlineShapes.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, InlineShapes, null);
                                     int InlineShapesCount = (int)iscount;
-                                    object inlnShape = null;
                                     int inlnOrder = -1;
                                     // In the from-end case the target is based only on the inline
                                     // pictures of this header. With 3 inline pictures and
@@ -162,7 +161,6 @@ namespace DocumentLogoReplacer
                                             // text.
                                             object rng1 = cshp.GetType().InvokeMember("Range", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, cshp, null);
 
-                                            object missng = null;
                                             object no = false;
                                             object yes = true;
                                             // The arguments are FileName, LinkToFile = false,
@@ -191,7 +189,6 @@ namespace DocumentLogoReplacer
                                     object rngshps = rng.GetType().InvokeMember("ShapeRange", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, null);
                                     object hscount = rngshps.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rngshps, null);
                                     int hshapesCount = (int)hscount;
-                                    object headrShape = null;
                                     int shapeOrder = -1;
                                     // Floating shapes are counted apart from inline pictures. The
                                     // same order number can therefore pick one picture of each
@@ -303,7 +300,6 @@ namespace DocumentLogoReplacer
                                     object inlineshapes = rng.GetType().InvokeMember("InlineShapes", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, null);
                                     object iscount = inlineshapes.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, inlineshapes, null);
                                     int InlineShapesCount = (int)iscount;
-                                    object inlnShape = null;
                                     int inlnOrder = -1;
                                     if (FromImageOrder != -1 && FromStart)
                                     {
@@ -327,7 +323,6 @@ namespace DocumentLogoReplacer
                                             BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sel, null);
                                             object rng1 = cshp.GetType().InvokeMember("Range", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, cshp, null);
 
-                                            object missng = null;
                                             object no = false;
                                             object yes = true;
                                             inlineshapes.GetType().InvokeMember("AddPicture",
@@ -350,7 +345,6 @@ namespace DocumentLogoReplacer
                                     object rngshps = rng.GetType().InvokeMember("ShapeRange", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, null);
                                     object hscount = rngshps.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rngshps, null);
                                     int hshapesCount = (int)hscount;
-                                    object headrShape = null;
                                     int shapeOrder = -1;
                                     if (FromImageOrder != -1 && FromStart)
                                     {
@@ -510,7 +504,6 @@ namespace DocumentLogoReplacer
                         object iss = InlineShapes.GetType().InvokeMember("Count",
                         BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, InlineShapes, null);
                         int InlineShapesCount = (int)iss;
-                        object inlnShape = null;
                         int inlnOrder = -1;
                         // From the start, the target is compared with the picture's position in
                         // the combined sorted list, not with its index within its own collection.
@@ -551,7 +544,6 @@ namespace DocumentLogoReplacer
                                 // old one is deleted afterwards, as in the header branch.
                                 object rng1 = sghape.GetType().InvokeMember("Range", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
 
-                                object missng = null;
                                 object no = false;
                                 object yes = true;
                                 InlineShapes.GetType().InvokeMember("AddPicture",

@@ -135,7 +135,6 @@ namespace DocumentLogoReplacer
                                     object InlineShapes = HeaderRange.GetType().InvokeMember("InlineShapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRange, null);
                                     object ShapesCount = InlineShapes.GetType().InvokeMember("Count", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, InlineShapes, null);
                                     int m = Int32.Parse(ShapesCount.ToString());
-                                    object Shape = null;
                                     int ToPaste = -1;
                                     // Turns the position into an index counted from the start or
                                     // from the end. For example, with m = 5 pictures and
@@ -182,7 +181,6 @@ namespace DocumentLogoReplacer
                                     object HeaderRangeShapes = HeaderRange.GetType().InvokeMember("ShapeRange", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRange, null);
                                     object ShapesCount = HeaderRangeShapes.GetType().InvokeMember("Count", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRangeShapes, null);
                                     int m = Int32.Parse(ShapesCount.ToString());
-                                    object Shape = null;
                                     int ToPaste = -1;
                                     if (FromImageOrder != -1 && FromStart) ToPaste = FromImageOrder; else if (FromImageOrder != -1 && !FromStart) ToPaste = m - FromImageOrder + 1;
                                     for (int n = 1; n <= m; n++)
@@ -254,7 +252,6 @@ namespace DocumentLogoReplacer
                                     object InlineShapes = HeaderRange.GetType().InvokeMember("InlineShapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRange, null);
                                     object ShapesCount = InlineShapes.GetType().InvokeMember("Count", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, InlineShapes, null);
                                     int m = Int32.Parse(ShapesCount.ToString());
-                                    object Shape = null;
                                     int ToPaste = -1;
                                     // Same index rule as for headers: from the start, or m -
                                     // FromImageOrder + 1 from the end.
@@ -288,7 +285,6 @@ namespace DocumentLogoReplacer
                                     object HeaderRangeShapes = HeaderRange.GetType().InvokeMember("ShapeRange", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRange, null);
                                     object ShapesCount = HeaderRangeShapes.GetType().InvokeMember("Count", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, HeaderRangeShapes, null);
                                     int m = Int32.Parse(ShapesCount.ToString());
-                                    object Shape = null;
                                     int ToPaste = -1;
                                     if (FromImageOrder != -1 && FromStart) ToPaste = FromImageOrder; else if (FromImageOrder != -1 && !FromStart) ToPaste = m - FromImageOrder + 1;
                                     for (int n = 1; n <= m; n++)
@@ -347,7 +343,6 @@ namespace DocumentLogoReplacer
                         object InlineShapes = Content.GetType().InvokeMember("InlineShapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Content, null);
                         object ShapesCount = InlineShapes.GetType().InvokeMember("Count", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, InlineShapes, null);
                         int m = Int32.Parse(ShapesCount.ToString());
-                        object Shape = null;
                         int ToPaste = -1;
                         // Same index rule: FromImageOrder from the start, or m - FromImageOrder +
                         // 1 from the end. The value -1 selects nothing.
@@ -382,7 +377,6 @@ namespace DocumentLogoReplacer
                         object Shapes = doc.GetType().InvokeMember("Shapes", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, doc, null);
                         object ShapesCount = Shapes.GetType().InvokeMember("Count", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, Shapes, null);
                         int m = Int32.Parse(ShapesCount.ToString());
-                        object Shape = null;
                         int ToPaste = -1;
                         if (FromImageOrder != -1 && FromStart) ToPaste = FromImageOrder; else if (FromImageOrder != -1 && !FromStart) ToPaste = m - FromImageOrder + 1;
                         for (int n = 1; n <= m; n++)

@@ -60,15 +60,11 @@ namespace DocumentLogoReplacer
             // The lists are not cleared here, so calling this once per document builds up records
             // for every file processed.
             err = "";
-            System.Drawing.Image img = null;
 
             object oDataObject = null;
-            object _range = null;
 
             int shapecount = -1;
             object oShapeCount = null;
-
-            object oShapes = null;
 
             object oHeaderShapes = null;
             object oHeaderRange = null;
@@ -572,7 +568,7 @@ namespace DocumentLogoReplacer
             try
             {
                 FromToWordImage fromwimage = owim as FromToWordImage;
-                object oShapeRange = fromwimage.ShapeObject.GetType().InvokeMember("Select",
+                fromwimage.ShapeObject.GetType().InvokeMember("Select",
 System.Reflection.BindingFlags.InvokeMethod |
 System.Reflection.BindingFlags.GetProperty,
 null, fromwimage.ShapeObject, null);
