@@ -70,7 +70,7 @@ namespace DocumentLogoReplacer
         private Object Shape = null;
         private Object Sections = null;
         private Object Headers = null;
-        private Object HeaderShapes = null;
+        private Object Section = null;
 
         /// <summary>
         /// Opens the file, replaces the chosen picture in the selected area and saves the document
@@ -107,13 +107,13 @@ namespace DocumentLogoReplacer
                     // while Sections itself only provides the count.
                     for (int i = 1; i <= Count; i++)
                     {
-                        HeaderShapes = doc.GetType().InvokeMember("Sections",
+                        Section = doc.GetType().InvokeMember("Sections",
                             BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, doc, new object[] { i });
 
                         if (ReplaceType == ReplaceTypeEnum.Header)
                         {
-                            Headers = HeaderShapes.GetType().InvokeMember("Headers",
-                            BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, HeaderShapes, null);
+                            Headers = Section.GetType().InvokeMember("Headers",
+                            BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, Section, null);
                             object hscnt = Headers.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, Headers, null);
                             int hCount = (int)hscnt;
                             // A section can have several headers, for example for the first page
@@ -122,9 +122,9 @@ namespace DocumentLogoReplacer
                             // section.
                             for (int j = 1; j <= hCount; j++)
                             {
-                                object headerShape = HeaderShapes.GetType().InvokeMember("Headers",
-                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, HeaderShapes, new object[] { j });
-                                object rng = headerShape.GetType().InvokeMember("Range", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, null);
+                                object header = Section.GetType().InvokeMember("Headers",
+                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, Section, new object[] { j });
+                                object rng = header.GetType().InvokeMember("Range", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, header, null);
                                 if (ImageType == ImageTypeEnum.Both || ImageType == ImageTypeEnum.InlineShape)
                                 {
                                     object InlineShapes = rng.GetType().InvokeMember("InlineShapes", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, null);
@@ -184,8 +184,8 @@ namespace DocumentLogoReplacer
                                 if (ImageType == ImageTypeEnum.Both || ImageType == ImageTypeEnum.Shape)
                                 {
 
-                                    object hshps = headerShape.GetType().InvokeMember("Shapes",
-                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, null);
+                                    object hshps = header.GetType().InvokeMember("Shapes",
+                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, header, null);
                                     object rngshps = rng.GetType().InvokeMember("ShapeRange", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, null);
                                     object hscount = rngshps.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rngshps, null);
                                     int hshapesCount = (int)hscount;
@@ -254,8 +254,8 @@ namespace DocumentLogoReplacer
                                             // The Shapes collection is fetched again after the
                                             // delete and the add, because the earlier reference
                                             // was taken before they happened.
-                                            hshps = headerShape.GetType().InvokeMember("Shapes",
-                                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, null);
+                                            hshps = header.GetType().InvokeMember("Shapes",
+                                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, header, null);
                                             // AddPicture takes no wrapping arguments. The saved
                                             // wrap settings are written back one by one onto the
                                             // new picture that AddPicture returned.
@@ -283,18 +283,18 @@ namespace DocumentLogoReplacer
                         {
                             // Mirrors the header branch, reading the Footers collection instead of
                             // Headers.
-                            Headers = HeaderShapes.GetType().InvokeMember("Footers",
-                            BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, HeaderShapes, null);
+                            Headers = Section.GetType().InvokeMember("Footers",
+                            BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, Section, null);
                             object hscnt = Headers.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, Headers, null);
                             int hCount = (int)hscnt;
                             for (int j = 1; j <= hCount; j++)
                             {
-                                object headerShape = HeaderShapes.GetType().InvokeMember("Footers",
-                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, HeaderShapes, new object[] { j });
+                                object footer = Section.GetType().InvokeMember("Footers",
+                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, Section, new object[] { j });
                                 // The footer's Range gives the inline and the floating pictures.
                                 // The footer object's Shapes, which holds those of all headers
                                 // and footers, only takes the new picture.
-                                object rng = headerShape.GetType().InvokeMember("Range", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, null);
+                                object rng = footer.GetType().InvokeMember("Range", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, footer, null);
                                 if (ImageType == ImageTypeEnum.Both || ImageType == ImageTypeEnum.InlineShape)
                                 {
                                     object inlineshapes = rng.GetType().InvokeMember("InlineShapes", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, null);
@@ -340,8 +340,8 @@ namespace DocumentLogoReplacer
                                 if (ImageType == ImageTypeEnum.Both || ImageType == ImageTypeEnum.Shape)
                                 {
 
-                                    object hshps = headerShape.GetType().InvokeMember("Shapes",
-                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, null);
+                                    object hshps = footer.GetType().InvokeMember("Shapes",
+                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, footer, null);
                                     object rngshps = rng.GetType().InvokeMember("ShapeRange", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rng, null);
                                     object hscount = rngshps.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, rngshps, null);
                                     int hshapesCount = (int)hscount;
@@ -399,8 +399,8 @@ namespace DocumentLogoReplacer
                                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, hshps,
                                                 new object[] { ToFilepath, no, yes, Lft, tp, Width1, Height1, anchr });
 
-                                            hshps = headerShape.GetType().InvokeMember("Shapes",
-                                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, headerShape, null);
+                                            hshps = footer.GetType().InvokeMember("Shapes",
+                                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, footer, null);
                                             wrap = cshp.GetType().InvokeMember("WrapFormat", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, cshp, null);
                                             wrap.GetType().InvokeMember("AllowOverlap",
                                             BindingFlags.SetProperty, null, wrap, new object[] { alwoverlap });
