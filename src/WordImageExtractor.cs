@@ -61,7 +61,7 @@ namespace DocumentLogoReplacer
             // for every file processed.
             err = "";
 
-            object oDataObject = null;
+            object oSelection = null;
 
             int shapecount = -1;
             object oShapeCount = null;
@@ -170,15 +170,15 @@ namespace DocumentLogoReplacer
                          System.Reflection.BindingFlags.InvokeMethod |
                          System.Reflection.BindingFlags.GetProperty,
                          null, oShape, null);
-                        oDataObject =
+                        oSelection =
                           OfficeHelper.WordApp.GetType().InvokeMember("Selection",
                           System.Reflection.BindingFlags.InvokeMethod |
                           System.Reflection.BindingFlags.GetProperty,
                           null, OfficeHelper.WordApp, null);
-                        oDataObject.GetType().InvokeMember("Copy",
+                        oSelection.GetType().InvokeMember("Copy",
                           System.Reflection.BindingFlags.InvokeMethod |
                           System.Reflection.BindingFlags.GetProperty,
-                          null, oDataObject, null);
+                          null, oSelection, null);
 
                         // ShapeNr is the 1-based index within the collection named by
                         // FromToWordImageType, and WordFilepath names the document. Together they
@@ -228,16 +228,16 @@ namespace DocumentLogoReplacer
                          System.Reflection.BindingFlags.GetProperty,
                          null, oShape, new object[] { true });
                         
-                        oDataObject =
+                        oSelection =
                           OfficeHelper.WordApp.GetType().InvokeMember("Selection",
                           System.Reflection.BindingFlags.InvokeMethod |
                           System.Reflection.BindingFlags.GetProperty,
                           null, OfficeHelper.WordApp, null);
 
-                        oDataObject.GetType().InvokeMember("Copy",
+                        oSelection.GetType().InvokeMember("Copy",
                           System.Reflection.BindingFlags.InvokeMethod |
                           System.Reflection.BindingFlags.GetProperty,
-                          null, oDataObject, null);
+                          null, oSelection, null);
 
                         FromToWordImage owim = new FromToWordImage();
                         owim.ShapeNr = i;
@@ -301,16 +301,16 @@ namespace DocumentLogoReplacer
                          System.Reflection.BindingFlags.InvokeMethod |
                          System.Reflection.BindingFlags.GetProperty,
                          null, oShape, null);
-                        oDataObject =
+                        oSelection =
                           OfficeHelper.WordApp.GetType().InvokeMember("Selection",
                           System.Reflection.BindingFlags.InvokeMethod |
                           System.Reflection.BindingFlags.GetProperty,
                           null, OfficeHelper.WordApp, null);
 
-                        oDataObject.GetType().InvokeMember("Copy",
+                        oSelection.GetType().InvokeMember("Copy",
                           System.Reflection.BindingFlags.InvokeMethod |
                           System.Reflection.BindingFlags.GetProperty,
-                          null, oDataObject, null);
+                          null, oSelection, null);
 
                         FromToWordImage owim = new FromToWordImage();
                         owim.ShapeNr = i;
@@ -348,16 +348,16 @@ namespace DocumentLogoReplacer
                          System.Reflection.BindingFlags.InvokeMethod |
                          System.Reflection.BindingFlags.GetProperty,
                          null, oShape, null);
-                        oDataObject =
+                        oSelection =
                           OfficeHelper.WordApp.GetType().InvokeMember("Selection",
                           System.Reflection.BindingFlags.InvokeMethod |
                           System.Reflection.BindingFlags.GetProperty,
                           null, OfficeHelper.WordApp, null);
 
-                        oDataObject.GetType().InvokeMember("Copy",
+                        oSelection.GetType().InvokeMember("Copy",
                           System.Reflection.BindingFlags.InvokeMethod |
                           System.Reflection.BindingFlags.GetProperty,
-                          null, oDataObject, null);
+                          null, oSelection, null);
 
                         FromToWordImage owim = new FromToWordImage();
                         owim.ShapeNr = i;
@@ -406,15 +406,15 @@ namespace DocumentLogoReplacer
                      System.Reflection.BindingFlags.GetProperty,
                      null, oShape, null);
 
-                    oDataObject =
+                    oSelection =
                       OfficeHelper.WordApp.GetType().InvokeMember("Selection",
                       System.Reflection.BindingFlags.InvokeMethod |
                       System.Reflection.BindingFlags.GetProperty,
                       null, OfficeHelper.WordApp, null);
-                    oDataObject.GetType().InvokeMember("Copy",
+                    oSelection.GetType().InvokeMember("Copy",
                       System.Reflection.BindingFlags.InvokeMethod |
                       System.Reflection.BindingFlags.GetProperty,
-                      null, oDataObject, null);
+                      null, oSelection, null);
 
                     // Only body floating shapes carry the application, document and shape objects,
                     // because SaveShapeToFile selects and copies the shape again itself. The Copy
@@ -460,16 +460,16 @@ namespace DocumentLogoReplacer
                      System.Reflection.BindingFlags.InvokeMethod |
                      System.Reflection.BindingFlags.GetProperty,
                      null, oShape, null);
-                    oDataObject =
+                    oSelection =
                       OfficeHelper.WordApp.GetType().InvokeMember("Selection",
                       System.Reflection.BindingFlags.InvokeMethod |
                       System.Reflection.BindingFlags.GetProperty,
                       null, OfficeHelper.WordApp, null);
 
-                    oDataObject.GetType().InvokeMember("Copy",
+                    oSelection.GetType().InvokeMember("Copy",
                       System.Reflection.BindingFlags.InvokeMethod |
                       System.Reflection.BindingFlags.GetProperty,
-                      null, oDataObject, null);
+                      null, oSelection, null);
 
                     FromToWordImage owim = new FromToWordImage();
                     owim.ShapeNr = i;
