@@ -530,27 +530,27 @@ namespace DocumentLogoReplacer
                             int i1 = GetShapeOrder(shapeOrders, true, s);
                             if (i1 == inlnOrder)
                             {
-                                object sghape = cnte.GetType().InvokeMember("InlineShapes",
+                                object shape = cnte.GetType().InvokeMember("InlineShapes",
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, cnte, new object[] { s });
 
                                 //Insert image before delete image
-                                object app = sghape.GetType().InvokeMember("Application",
-                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
+                                object app = shape.GetType().InvokeMember("Application",
+                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, shape, null);
                                 object sel = app.GetType().InvokeMember("Selection",
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, app, null);
                                 sel.GetType().InvokeMember("MoveEnd",
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sel, null);
                                 // The new picture is inserted at the old picture's range and the
                                 // old one is deleted afterwards, as in the header branch.
-                                object rng1 = sghape.GetType().InvokeMember("Range", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
+                                object rng1 = shape.GetType().InvokeMember("Range", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, shape, null);
 
                                 object no = false;
                                 object yes = true;
                                 InlineShapes.GetType().InvokeMember("AddPicture",
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                                 null, InlineShapes, new object[] { ToFilepath, no, yes, rng1 });
-                                sghape.GetType().InvokeMember("Delete",
-                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
+                                shape.GetType().InvokeMember("Delete",
+                                BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, shape, null);
                             }
                         }
                     }
@@ -586,11 +586,11 @@ namespace DocumentLogoReplacer
                             int i1 = GetShapeOrder(shapeOrders, false, s);
                             if (i1 == shapeOrder)
                             {
-                                object sghape = doc.GetType().InvokeMember("Shapes",
+                                object shape = doc.GetType().InvokeMember("Shapes",
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, doc, new object[] { s });
                                 // Wrap, position, size and anchor are saved before the shape is
                                 // removed.
-                                object wrap = sghape.GetType().InvokeMember("WrapFormat", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
+                                object wrap = shape.GetType().InvokeMember("WrapFormat", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, shape, null);
 
                                 object alwoverlap =
                                     wrap.GetType().InvokeMember("AllowOverlap", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, wrap, null);
@@ -607,18 +607,18 @@ namespace DocumentLogoReplacer
                                 object wrapType =
                                     wrap.GetType().InvokeMember("Type", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, wrap, null);
                                 object tp =
-                                    sghape.GetType().InvokeMember("Top", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
+                                    shape.GetType().InvokeMember("Top", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, shape, null);
                                 object Lft =
-                                    sghape.GetType().InvokeMember("Left", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
-                                object Width1 = sghape.GetType().InvokeMember("Width", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
-                                object Height1 = sghape.GetType().InvokeMember("Height", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
-                                object anchr = sghape.GetType().InvokeMember("Anchor", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
+                                    shape.GetType().InvokeMember("Left", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, shape, null);
+                                object Width1 = shape.GetType().InvokeMember("Width", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, shape, null);
+                                object Height1 = shape.GetType().InvokeMember("Height", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, shape, null);
+                                object anchr = shape.GetType().InvokeMember("Anchor", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, shape, null);
 
 
                                 // The body shape is removed through the selection: it is selected
                                 // and the selection is deleted.
-                                sghape.GetType().InvokeMember("Select", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
-                                object app = sghape.GetType().InvokeMember("Application", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, sghape, null);
+                                shape.GetType().InvokeMember("Select", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, shape, null);
+                                object app = shape.GetType().InvokeMember("Application", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, shape, null);
                                 object sel = app.GetType().InvokeMember("Selection",
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, app, null);
                                 sel.GetType().InvokeMember("Delete",
