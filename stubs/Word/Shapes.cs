@@ -89,7 +89,7 @@ namespace Word
             return new Shape(story, drawing);
         }
 
-        private static long Emu(object points)
+        internal static long Emu(object points)
         {
             return (long)Math.Round(Convert.ToDouble(points) * 12700);
         }
@@ -212,25 +212,25 @@ namespace Word
         public float DistanceTop
         {
             get { return anchor.DistanceFromTop / 12700f; }
-            set { anchor.DistanceFromTop = (uint)Math.Round(value * 12700); }
+            set { anchor.DistanceFromTop = (uint)Shapes.Emu(value); }
         }
 
         public float DistanceBottom
         {
             get { return anchor.DistanceFromBottom / 12700f; }
-            set { anchor.DistanceFromBottom = (uint)Math.Round(value * 12700); }
+            set { anchor.DistanceFromBottom = (uint)Shapes.Emu(value); }
         }
 
         public float DistanceLeft
         {
             get { return anchor.DistanceFromLeft / 12700f; }
-            set { anchor.DistanceFromLeft = (uint)Math.Round(value * 12700); }
+            set { anchor.DistanceFromLeft = (uint)Shapes.Emu(value); }
         }
 
         public float DistanceRight
         {
             get { return anchor.DistanceFromRight / 12700f; }
-            set { anchor.DistanceFromRight = (uint)Math.Round(value * 12700); }
+            set { anchor.DistanceFromRight = (uint)Shapes.Emu(value); }
         }
 
         /// <summary>
